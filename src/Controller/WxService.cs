@@ -705,7 +705,7 @@ namespace dormevik.Controller
                         if (jobj["data"]["selectOk"].ToString() == "false")
                         {
                             //如果没找到，则推荐搜索关键词
-                            sendContent = this.sendContent("nofind");
+                            sendContent = this.sendContent("nofind", 0, "", jobj["data"]["qrcodeShortUrl"].ToString());
                         }
                         else
                         {
@@ -713,7 +713,7 @@ namespace dormevik.Controller
                             {
                                 if (jobj["data"]["coupon"].ToString() == "")
                                 {
-                                    sendContent = this.sendContent("tkl_nocoupon_one");
+                                    sendContent = this.sendContent("tkl_nocoupon_one", 0, "", jobj["data"]["qrcodeShortUrl"].ToString());
                                 }
                                 else
                                 {

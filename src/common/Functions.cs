@@ -498,7 +498,7 @@ namespace dormevik.common
             return flag;
         }
 
-        public static string GetStringReplace(string text, string val, string rex, int textIndex, int once, bool flag)
+        public static string GetStringReplace(string text, string val, string rex, int textIndex = 0, int once = 0, bool flag = true)
         {
             Regex r = new Regex(rex, RegexOptions.IgnoreCase | RegexOptions.Compiled);
             MatchCollection mc = r.Matches(text);
@@ -537,7 +537,7 @@ namespace dormevik.common
             Ping pingSender = new Ping();
             try
             {
-                PingReply reply = pingSender.Send("119.75.218.45");
+                PingReply reply = pingSender.Send(Config.pingHost);
                 if (reply.Status == IPStatus.Success)
                 {
                     return true;

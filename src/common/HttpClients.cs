@@ -121,6 +121,7 @@ namespace dormevik.common
                         // key of the file-name parameter. MimeMapping derives the Content-Type
                         // from the file name's extension, such as image/png for a .png name.
                         dataStream.Write(string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; {2}=\"{3}\"\r\nContent-Type: {4}\r\n\r\n", boundary, item.Name, item.Name, item.FileName, MimeMapping.GetMimeMapping(item.FileName)));
+                        dataStream.Flush();
                         dataStream.BaseStream.Write(item.Content, 0, item.ContentLength);
                         dataStream.Write("\r\n");
                     }
