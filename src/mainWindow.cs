@@ -132,8 +132,7 @@ namespace dormevik
             {
                 Functions.Alert("请登录");
             }
-
-            if (user.Status == "0")
+            else if (user.Status == "0")
             {
                 Functions.Alert("您的帐号还没有审核通过，请耐心等待");
             }
@@ -275,12 +274,12 @@ namespace dormevik
                             {
                                 webwxsyncJson = wis.WebwxSync();
                             }
-                            if ((int)webwxsyncJson["SyncKey"]["Count"] > 0)
+                            if ((int?)webwxsyncJson["SyncKey"]?["Count"] > 0)
                             {
                                 WxService.wx.SyncKey = webwxsyncJson["SyncKey"]["List"];
 
                             }
-                            if ((int)webwxsyncJson["AddMsgCount"] > 0)
+                            if ((int?)webwxsyncJson["AddMsgCount"] > 0)
                             {
                                 JToken AddMsgListJson = webwxsyncJson["AddMsgList"];
                                 // 微信状态区开始
@@ -463,7 +462,7 @@ namespace dormevik
                         }
                         catch(Exception e)
                         {
-
+                            Logs.WriteFile(e.Message);
                         }
 
                 }

@@ -305,6 +305,7 @@ namespace dormevik.Controller
                     Login lw = new Login();
                     lw.mainWin = mainWin;
                     lw.ShowDialog();
+                    return;
                 }
                 WebwxSync();
             }
@@ -579,12 +580,12 @@ namespace dormevik.Controller
                 foreach (JToken item in wx.SyncKey)
                 {
                     // The pairs are joined with the URL-encoded "|" separator. For example, Key
-                    // 1/Val 100 and Key 2/Val 200 give "1_100%7C2_200%7C", and the TrimEnd below
-                    // cuts this to "1_100%7C2_200".
+                    // 1/Val 100 and Key 2/Val 200 give "1_100%7C2_200%7C", and the Replace below
+                    // cuts the last separator, giving "1_100%7C2_200".
                     key += item["Key"] + "_" + item["Val"] + "%7C";
                 }
             }
-            syncUrl = string.Format(syncUrl, wx.Wxsid, wx.Wxuin, key.TrimEnd(new char[] { '%', '7', 'C' }),
+            syncUrl = string.Format(syncUrl, wx.Wxsid, wx.Wxuin, Regex.Replace(key, "%7C$", ""),
                 Functions.GetTimeStamp(13), wx.Skeys, Functions.GetRandom(15)) + "&_=" + DateTime.Now.Ticks;
             string result = new Http().RequestWebHttp(syncUrl, "GET", false, "", "");
             if (result.IndexOf("synccheck=") > -1)
@@ -653,7 +654,7 @@ namespace dormevik.Controller
                 // A 13-argument timestamp, a literal "0" and a GetRandom(3) value are joined. The
                 // same string fills both LocalID and ClientMsgId.
                 string timeStamp = Functions.GetTimeStamp(13) + "0" + Functions.GetRandom(3);
-                Params_1 = string.Format(Params_1, wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), sendContent, fromUser, toUser, timeStamp, timeStamp);
+                Params_1 = string.Format(Params_1, wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), HttpUtility.JavaScriptStringEncode(sendContent), fromUser, toUser, timeStamp, timeStamp);
                 
                 string result = new Http().RequestWebHttp(param.ToString(), "POST", false, "", Params_1);
 

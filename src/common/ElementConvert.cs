@@ -11,7 +11,7 @@ namespace dormevik.common
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return int.Parse(parameter.ToString());
+            return value != null && value.ToString() == parameter.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -19,7 +19,7 @@ namespace dormevik.common
             bool isCheck = (bool)value;
             if (!isCheck)
             {
-                return null;
+                return Binding.DoNothing;
             }
             return int.Parse(parameter.ToString());
         }

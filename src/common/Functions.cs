@@ -99,7 +99,7 @@ namespace dormevik.common
                 {
                     foreach (string a in ss2)
                     {
-                        string[] ss3 = a.Split('=');
+                        string[] ss3 = a.Split(new char[] { '=' }, 2);
                         if (ss3.Length < 2)
                         {
                             continue;
@@ -283,7 +283,7 @@ namespace dormevik.common
 
         public static string ReplaceWxNickEmoji(string nickName)
         {
-            Regex nickNameReg = new Regex("<span.*</span>");
+            Regex nickNameReg = new Regex("<span.*?</span>");
             return nickNameReg.Replace(nickName, "");
         }
 
@@ -292,8 +292,8 @@ namespace dormevik.common
             //字符串字典
             char[] dictionary = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
             StringBuilder sb = new StringBuilder();
-            //以当前时间为种子生成随机数
-            Random r = new Random(DateTime.Now.Millisecond);
+            //以新的 Guid 为种子生成随机数，同一毫秒内的调用也不相同
+            Random r = new Random(Guid.NewGuid().GetHashCode());
 
             for (int i = 0; i < n; i++)
             {
@@ -505,7 +505,7 @@ namespace dormevik.common
 
             if (flag == true || (mc.Count == 1 && once == 1))
             {
-                return Regex.Replace(text, rex, val);
+                return r.Replace(text, val);
             }
             else
             {

@@ -186,9 +186,9 @@ namespace dormevik.common
                 Console.WriteLine("----url--" + url);
                 GC.Collect();
                 // Any failure, including the 40-second timeout and non-success statuses that
-                // GetResponse raises as WebException, returns this fixed JSON with Ret 0 and an
-                // empty ErrMsg instead of throwing.
-                return "{\"BaseResponse\": {\"Ret\": 0,\"ErrMsg\": \"\"}}";
+                // GetResponse raises as WebException, returns this fixed JSON with Ret -1 instead
+                // of throwing, so callers that check Ret see the failure.
+                return "{\"BaseResponse\": {\"Ret\": -1,\"ErrMsg\": \"请求失败\"}}";
             }
             finally
             {
@@ -251,6 +251,7 @@ namespace dormevik.common
             string path = string.Format(basePath + saveName);
             WebClient wc = new WebClient();
             wc.DownloadFile(url, path);
+            wc.Dispose();
             return path;
         }
 
@@ -293,6 +294,7 @@ namespace dormevik.common
             // the image file is opened.
             StreamReader sr_1st = new StreamReader(_WebReq1st.GetResponse().GetResponseStream());
             string responseStr_1st = sr_1st.ReadToEnd();
+            sr_1st.Close();
 
             // Second step, the real multipart POST, sent with the shared session cookies and
             // without following redirects.
@@ -342,7 +344,7 @@ namespace dormevik.common
             bytes = Encoding.UTF8.GetBytes("Content-Disposition: form-data; name=\"lastModifiedDate\"" + Environment.NewLine + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
             // The "r" format writes the RFC 1123 form ending in GMT.
-            bytes = Encoding.UTF8.GetBytes(imgInfo.LastWriteTime.ToString("r") + Environment.NewLine);
+            bytes = Encoding.UTF8.GetBytes(imgInfo.LastWriteTimeUtc.ToString("r") + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
             bytes = Encoding.UTF8.GetBytes("------WebKitFormBoundary" + boundary + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
@@ -381,18 +383,19 @@ namespace dormevik.common
             stream.Write(bytes, 0, bytes.Length);
             bytes = Encoding.UTF8.GetBytes("------WebKitFormBoundary" + boundary + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
-            bytes = Encoding.UTF8.GetBytes("Content-Disposition: form-data; name=\"filename\" filename=\"" + imgInfo.Name + "\"" + Environment.NewLine);
+            bytes = Encoding.UTF8.GetBytes("Content-Disposition: form-data; name=\"filename\"; filename=\"" + imgInfo.Name + "\"" + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
             bytes = Encoding.UTF8.GetBytes("Content-Type: image/jpeg" + Environment.NewLine + Environment.NewLine);
             stream.Write(bytes, 0, bytes.Length);
-            // Copies the image one byte at a time into the request stream; the FileStream stays
-            // open until the cleanup at the end of the method.
+            // Copies the image one byte at a time into the request stream, then closes the
+            // FileStream, so a failed reply leaves no handle on the file.
             FileStream fileStream = imgInfo.OpenRead();
             int byteStep;
             while ((byteStep = fileStream.ReadByte()) != -1)
             {
                 stream.WriteByte((byte)byteStep);
             }
+            fileStream.Close();
             // A newline ends the file content, then the delimiter followed by -- closes the whole
             // body.
             bytes = Encoding.UTF8.GetBytes(Environment.NewLine + "------WebKitFormBoundary" + boundary);
@@ -454,8 +457,7 @@ namespace dormevik.common
                         responseString = reader.ReadToEnd();
                         s.Close();
                     }
-            // Cleanup aborts the request, closes the response, then closes the image file that has
-            // been open since the copy.
+            // Cleanup aborts the request and closes the response.
             _WebReq2nd.Abort();
             _HttpWResp.Close();
             _HttpWResp = null;

@@ -117,10 +117,10 @@ namespace dormevik.common
                 {
                     if (item.isFile)
                     {
-                        // For a file part, item.Name is written both as the name value and as the
-                        // key of the file-name parameter. MimeMapping derives the Content-Type
-                        // from the file name's extension, such as image/png for a .png name.
-                        dataStream.Write(string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; {2}=\"{3}\"\r\nContent-Type: {4}\r\n\r\n", boundary, item.Name, item.Name, item.FileName, MimeMapping.GetMimeMapping(item.FileName)));
+                        // For a file part, item.Name is the name value and item.FileName the
+                        // filename. MimeMapping derives the Content-Type from the file name's
+                        // extension, such as image/png for a .png name.
+                        dataStream.Write(string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\nContent-Type: {3}\r\n\r\n", boundary, item.Name, item.FileName, MimeMapping.GetMimeMapping(item.FileName)));
                         dataStream.Flush();
                         dataStream.BaseStream.Write(item.Content, 0, item.ContentLength);
                         dataStream.Write("\r\n");
@@ -205,9 +205,12 @@ string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\
             var respStream = this.Retry(() => this.GetResponseStream("GET", url));
             using (respStream)
             {
-                // Decodes the response as an image; data that is not a recognized image format
-                // makes Image.FromStream throw ArgumentException.
-                return Image.FromStream(respStream);
+                // Decodes a copy of the response as an image, since the image needs its stream for
+                // as long as it is used; data that is not a recognized image format makes
+                // Image.FromStream throw ArgumentException.
+                MemoryStream imageStream = new MemoryStream();
+                respStream.CopyTo(imageStream);
+                return Image.FromStream(imageStream);
             }
         }
 
@@ -224,7 +227,7 @@ string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\
             // Responses are decompressed automatically here, so the string readers receive plain
             // text.
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-            request.Headers.Add("Accept-Encoding", "gzip,deflate,br");
+            request.Headers.Add("Accept-Encoding", "gzip,deflate");
             request.Headers.Add("Accept-Language", "zh-CN,zh;q=0.8,en;q=0.6,zh-TW;q=0.4");
             request.CookieContainer = wx.Cookie;
             request.AllowAutoRedirect = false;
@@ -253,6 +256,7 @@ string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\
                 }
                 catch (WebException ex1)
                 {
+                    ex1.Response?.Close();
                     count++;
                     Thread.Sleep(5000);
                     if (count > 2)

@@ -44,6 +44,7 @@ namespace dormevik.Tests
         {
             Assert.Matches(new Regex("^e[0-9]{15}$"), Functions.GetRandom(15));
             Assert.Matches(new Regex("^[0-9]{3}$"), Functions.GetRandom(3));
+            Assert.NotEqual(Functions.GetRandom(15), Functions.GetRandom(15));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace dormevik.Tests
                 List<FormDataItem> data = new List<FormDataItem>
                 {
                     new FormDataItem("mediatype", "pic"),
-                    new FormDataItem("filename", "a.png", new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x99 }, 4)
+                    new FormDataItem("media", "a.png", new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x99 }, 4)
                 };
 
                 string result = new HttpClients().PostMutipart(server.Url + "upload", data);
@@ -32,7 +32,7 @@ namespace dormevik.Tests
                 Assert.Equal(2, server.Requests.Count);
                 string body = Encoding.UTF8.GetString(server.Requests[1].Body);
                 Assert.Contains("name=\"mediatype\"\r\n\r\npic\r\n", body);
-                Assert.Contains("name=\"filename\"; filename=\"a.png\"\r\nContent-Type: image/png\r\n\r\n\uFFFDPNG\r\n", body);
+                Assert.Contains("name=\"media\"; filename=\"a.png\"\r\nContent-Type: image/png\r\n\r\n\uFFFDPNG\r\n", body);
             }
         }
     }

@@ -49,11 +49,11 @@ namespace dormevik.Tests
         }
 
         [Fact]
-        public void RequestWebHttpGivesFixedAnswerWhenNothingAnswers()
+        public void RequestWebHttpGivesAFailedAnswerWhenNothingAnswers()
         {
             string result = new Http().RequestWebHttp("http://127.0.0.1:" + TestServer.FreePort() + "/", "GET", false, "", "");
 
-            Assert.Equal("0", JObject.Parse(result)["BaseResponse"]["Ret"].ToString());
+            Assert.NotEqual("0", JObject.Parse(result)["BaseResponse"]["Ret"].ToString());
         }
 
         [Fact]
@@ -101,7 +101,7 @@ namespace dormevik.Tests
                 Assert.Contains("name=\"uploadmediarequest\"" + n + n + "{\"UploadType\":2}" + n, body);
                 Assert.Contains("name=\"webwx_data_ticket\"" + n + n + "T2" + n, body);
                 Assert.Contains("name=\"pass_ticket\"" + n + n + "PT9" + n, body);
-                Assert.Contains("Content-Type: image/jpeg" + n + n + "\uFFFD\uFFFDABC" + n, body);
+                Assert.Contains("name=\"filename\"; filename=\"" + Path.GetFileName(file) + "\"" + n + "Content-Type: image/jpeg" + n + n + "\uFFFD\uFFFDABC" + n, body);
             }
             File.Delete(file);
         }
