@@ -134,6 +134,10 @@ namespace dormevik.common
             {
                 return false;
             }
+            finally
+            {
+                pingSender.Dispose();
+            }
         }
         #endregion
 
@@ -550,6 +554,10 @@ namespace dormevik.common
             catch (Exception ex)
             {
                 return false;
+            }
+            finally
+            {
+                pingSender.Dispose();
             }
         }
 
