@@ -187,7 +187,7 @@ namespace dormevik.Controller
         /// <returns></returns>
         public string WxLoginPoll()
         {
-            // Long-poll request carrying the uuid and a 13-argument timestamp. loginicon=true asks
+            // Long-poll request carrying the uuid and a 13-digit timestamp. loginicon=true asks
             // for the avatar to be included once the code is scanned.
             string timeStamp = Functions.GetTimeStamp(13);
             StringBuilder param = new StringBuilder();
@@ -323,7 +323,7 @@ namespace dormevik.Controller
         {
             StringBuilder param = new StringBuilder();
             // Code 3 with the account's own name as both FromUserName and ToUserName. ClientMsgId
-            // is a 13-argument timestamp. On success the returned MsgID is kept in wx.MsgID,
+            // is a 13-digit timestamp. On success the returned MsgID is kept in wx.MsgID,
             // otherwise it is cleared.
             param.Append("https://wx2.qq.com/cgi-bin/mmwebwx-bin/webwxstatusnotify?lang=zh_CN");
             param.Append("&pass_ticket=" + wx.PassTicket);
@@ -615,7 +615,7 @@ namespace dormevik.Controller
             foreach (JToken item in wx.SyncKey)
             {
                 // With the same two pairs, List becomes {"Key":1,"Val":100},{"Key":2,"Val":200}
-                // and Count is 2; rr is a 10-argument timestamp.
+                // and Count is 2; rr is a 10-digit timestamp.
                 SyncKey_List += "{\"Key\":" + item["Key"] + ",\"Val\":" + item["Val"] + "},";
             }
             Params_1 = string.Format(Params_1.ToString(), wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), wx.SyncKey.Count(), SyncKey_List.TrimEnd(','), Functions.GetTimeStamp(10));
@@ -651,7 +651,7 @@ namespace dormevik.Controller
                 param.Append("&pass_ticket=" + wx.PassTicket);
 
                 string Params_1 = @"{{""BaseRequest"":{{""Uin"":{0},""Sid"":""{1}"",""Skey"":""{2}"",""DeviceID"":""{3}""}},""Msg"":{{""Type"":1,""Content"":""{4}"",""FromUserName"":""{5}"",""ToUserName"":""{6}"",""LocalID"":""{7}"",""ClientMsgId"":""{8}""}},""Scene"":0}}";
-                // A 13-argument timestamp, a literal "0" and a GetRandom(3) value are joined. The
+                // A 13-digit timestamp, a literal "0" and a GetRandom(3) value are joined. The
                 // same string fills both LocalID and ClientMsgId.
                 string timeStamp = Functions.GetTimeStamp(13) + "0" + Functions.GetRandom(3);
                 Params_1 = string.Format(Params_1, wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), HttpUtility.JavaScriptStringEncode(sendContent), fromUser, toUser, timeStamp, timeStamp);
@@ -791,9 +791,9 @@ namespace dormevik.Controller
             //开始上传图片获取mediaID
             string uploadUrl = "https://file.wx.qq.com/cgi-bin/mmwebwx-bin/webwxuploadmedia?f=json";
 
-            // A GET is sent to the upload URL before the upload itself; its response is kept in
-            // check.
-            string check = new Http().SendGetRequest(uploadUrl);
+            // An OPTIONS request is sent to the upload URL before the upload itself; its response
+            // is kept in check.
+            string check = new Http().SendOptionsRequest(uploadUrl);
 
             // Placeholder {6} fills both TotalLen and DataLen, and StartPos is 0, so the whole
             // file is declared as a single chunk. The raw response is returned for the caller to
@@ -817,7 +817,7 @@ namespace dormevik.Controller
            string toUser)
         {
             // Type 3 is an image message that refers to an uploaded MediaId. Placeholder {7} fills
-            // both LocalID and ClientMsgId with one 13-argument timestamp.
+            // both LocalID and ClientMsgId with one 13-digit timestamp.
             string weixinurl = "https://wx.qq.com/cgi-bin/mmwebwx-bin/webwxsendmsgimg?fun=async&f=json&lang=zh_CN&pass_ticket=" + wx.PassTicket;
 
 

@@ -46,10 +46,10 @@ namespace dormevik.common
         /// 获取Unix时间戳
         /// </summary>
         /// <returns>时间戳--秒</returns>
-        public static string GetTimeStamp(int lang = 10)
+        public static string GetTimeStamp(int length = 10)
         {
             TimeSpan ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            if (lang == 10)
+            if (length == 10)
             {
                 return Convert.ToInt64(ts.TotalSeconds).ToString();
             }

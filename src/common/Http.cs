@@ -85,7 +85,7 @@ namespace dormevik.common
         {
             // paramList is sent as application/x-www-form-urlencoded, so duplicate keys stay as
             // separate pairs in list order.
-            string strURL = "";
+            string result = "";
             try
             {
                 System.Net.Http.HttpClient HttpCient;
@@ -109,7 +109,7 @@ namespace dormevik.common
                 // Unlike GetHttp, no Accept header is added, and the url goes through the Uri
                 // constructor, so a malformed url throws before any request is sent.
                 var response = HttpCient.PostAsync(new Uri(url), new System.Net.Http.FormUrlEncodedContent(paramList)).Result;
-                strURL = response.Content.ReadAsStringAsync().Result;
+                result = response.Content.ReadAsStringAsync().Result;
                 HttpCient.Dispose();
             }
             catch (Exception ex)
@@ -118,7 +118,7 @@ namespace dormevik.common
                 // GetHttp.
                 throw ex;
             }
-            return strURL;
+            return result;
         }
         //获取数据
         public string RequestWebHttp(string url, string method = "GET", bool redirect = true, string cookie = "", string postData = "")
@@ -199,11 +199,11 @@ namespace dormevik.common
             }
         }
         /// <summary>
-        /// Despite the name, sends an OPTIONS request shaped like a browser's cross-origin
-        /// preflight for a POST to the file host. Returns the response body, or null after showing
-        /// the exception message in an alert.
+        /// Sends an OPTIONS request shaped like a browser's cross-origin preflight for a POST to
+        /// the file host. Returns the response body, or null after showing the exception message
+        /// in an alert.
         /// </summary>
-        public string SendGetRequest(string url)
+        public string SendOptionsRequest(string url)
         {
             try
             {
