@@ -261,7 +261,7 @@ namespace dormevik.common
 
         public static string GetCookieBykey(CookieContainer cc, string key)
         {
-            string hh = "";
+            string value = "";
 
             Hashtable table = (Hashtable)cc.GetType().InvokeMember("m_domainTable", BindingFlags.NonPublic | BindingFlags.GetField | BindingFlags.Instance, null, cc, new object[] { });
 
@@ -278,11 +278,11 @@ namespace dormevik.common
             {
                 if (c.Name == key)
                 {
-                    hh = c.Value;
+                    value = c.Value;
                 }
             }
 
-            return hh;
+            return value;
         }
 
         public static string ReplaceWxNickEmoji(string nickName)

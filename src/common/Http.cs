@@ -42,11 +42,11 @@ namespace dormevik.common
                 System.Net.Http.HttpClient http;
                 if (cookie != "")
                 {
-                    CookieContainer cchh = Functions.SetCookie(cookie);
+                    CookieContainer cc = Functions.SetCookie(cookie);
 
                     System.Net.Http.HttpClientHandler handler = new System.Net.Http.HttpClientHandler()
                     {
-                        CookieContainer = cchh,
+                        CookieContainer = cc,
                         AllowAutoRedirect = true,
                         UseCookies = true
                     };
@@ -88,7 +88,7 @@ namespace dormevik.common
             string result = "";
             try
             {
-                System.Net.Http.HttpClient HttpCient;
+                System.Net.Http.HttpClient http;
                 if (cookie != "")
                 {
                     CookieContainer cc = Functions.SetCookie(cookie);
@@ -99,18 +99,18 @@ namespace dormevik.common
                         AllowAutoRedirect = true,
                         UseCookies = true
                     };
-                    HttpCient = new System.Net.Http.HttpClient(handler);
+                    http = new System.Net.Http.HttpClient(handler);
                 }
                 else
                 {
-                    HttpCient = new System.Net.Http.HttpClient();
+                    http = new System.Net.Http.HttpClient();
                 }
-                HttpCient.DefaultRequestHeaders.Add("user-agent", "Mozilla/5.0 (Windows NT 5.1) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/47.0.2526.80 Safari/537.36");
+                http.DefaultRequestHeaders.Add("user-agent", "Mozilla/5.0 (Windows NT 5.1) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/47.0.2526.80 Safari/537.36");
                 // Unlike GetHttp, no Accept header is added, and the url goes through the Uri
                 // constructor, so a malformed url throws before any request is sent.
-                var response = HttpCient.PostAsync(new Uri(url), new System.Net.Http.FormUrlEncodedContent(paramList)).Result;
+                var response = http.PostAsync(new Uri(url), new System.Net.Http.FormUrlEncodedContent(paramList)).Result;
                 result = response.Content.ReadAsStringAsync().Result;
-                HttpCient.Dispose();
+                http.Dispose();
             }
             catch (Exception ex)
             {
