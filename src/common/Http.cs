@@ -281,15 +281,15 @@ namespace dormevik.common
             string uploadUrl = "https://file." + webhost + "/cgi-bin/mmwebwx-bin/webwxuploadmedia?f=json";
             // First step, an OPTIONS preflight to the upload URL; its body is read into
             // responseStr_1st and not used further.
-            WebRequest _WebReq1st = WebRequest.Create(uploadUrl);
-            ((HttpWebRequest)_WebReq1st).Method = "OPTIONS";
-            ((HttpWebRequest)_WebReq1st).Accept = "application/x-ms-application, image/jpeg, application/xaml+xml, image/gif, image/pjpeg, application/x-ms-xbap, application/vnd.ms-powerpoint, application/msword, application/vnd.ms-excel,application/json, text/plain, */*";
-            ((HttpWebRequest)_WebReq1st).Referer = "https://" + webhost + "/";
-            ((HttpWebRequest)_WebReq1st).UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E)";
+            HttpWebRequest _WebReq1st = (HttpWebRequest)WebRequest.Create(uploadUrl);
+            _WebReq1st.Method = "OPTIONS";
+            _WebReq1st.Accept = "application/x-ms-application, image/jpeg, application/xaml+xml, image/gif, image/pjpeg, application/x-ms-xbap, application/vnd.ms-powerpoint, application/msword, application/vnd.ms-excel,application/json, text/plain, */*";
+            _WebReq1st.Referer = "https://" + webhost + "/";
+            _WebReq1st.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E)";
             _WebReq1st.Headers.Add("Accept-Encoding", "gzip, deflate");
-            ((HttpWebRequest)_WebReq1st).ServicePoint.Expect100Continue = false;
-            ((HttpWebRequest)_WebReq1st).Connection = "KeepAlive";
-            _WebReq1st.Headers.Add("Origin", ((HttpWebRequest)_WebReq1st).Referer.Substring(0, ((HttpWebRequest)_WebReq1st).Referer.Length - 1));
+            _WebReq1st.ServicePoint.Expect100Continue = false;
+            _WebReq1st.Connection = "KeepAlive";
+            _WebReq1st.Headers.Add("Origin", _WebReq1st.Referer.Substring(0, _WebReq1st.Referer.Length - 1));
             // Nothing here catches a failed preflight, so its exception aborts the upload before
             // the image file is opened.
             StreamReader sr_1st = new StreamReader(_WebReq1st.GetResponse().GetResponseStream());
@@ -298,18 +298,18 @@ namespace dormevik.common
 
             // Second step, the real multipart POST, sent with the shared session cookies and
             // without following redirects.
-            WebRequest _WebReq2nd = WebRequest.Create(uploadMediaRequest);
-            ((HttpWebRequest)_WebReq2nd).AllowAutoRedirect = false;
-            ((HttpWebRequest)_WebReq2nd).Method = "POST";
-            ((HttpWebRequest)_WebReq2nd).Accept = "application/x-ms-application, image/jpeg, application/xaml+xml, image/gif, image/pjpeg, application/x-ms-xbap, application/vnd.ms-powerpoint, application/msword, application/vnd.ms-excel,application/json, text/plain, */*";
-            ((HttpWebRequest)_WebReq2nd).Referer = "https://" + webhost + "/";
-            ((HttpWebRequest)_WebReq2nd).UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E)";
+            HttpWebRequest _WebReq2nd = (HttpWebRequest)WebRequest.Create(uploadMediaRequest);
+            _WebReq2nd.AllowAutoRedirect = false;
+            _WebReq2nd.Method = "POST";
+            _WebReq2nd.Accept = "application/x-ms-application, image/jpeg, application/xaml+xml, image/gif, image/pjpeg, application/x-ms-xbap, application/vnd.ms-powerpoint, application/msword, application/vnd.ms-excel,application/json, text/plain, */*";
+            _WebReq2nd.Referer = "https://" + webhost + "/";
+            _WebReq2nd.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E)";
             _WebReq2nd.Headers.Add("Accept-Encoding", "gzip, deflate");
-            ((HttpWebRequest)_WebReq2nd).CookieContainer = wx.Cookie;
-            ((HttpWebRequest)_WebReq2nd).ContentType = "multipart/form-data; boundary=----WebKitFormBoundary" + boundary;
-            ((HttpWebRequest)_WebReq2nd).ServicePoint.Expect100Continue = false;
-            ((HttpWebRequest)_WebReq2nd).Connection = "KeepAlive";
-            _WebReq2nd.Headers.Add("Origin", ((HttpWebRequest)_WebReq2nd).Referer.Substring(0, ((HttpWebRequest)_WebReq2nd).Referer.Length - 1));
+            _WebReq2nd.CookieContainer = wx.Cookie;
+            _WebReq2nd.ContentType = "multipart/form-data; boundary=----WebKitFormBoundary" + boundary;
+            _WebReq2nd.ServicePoint.Expect100Continue = false;
+            _WebReq2nd.Connection = "KeepAlive";
+            _WebReq2nd.Headers.Add("Origin", _WebReq2nd.Referer.Substring(0, _WebReq2nd.Referer.Length - 1));
 
             // Parts go straight into the request stream in a fixed order: id, name, type,
             // lastModifiedDate, size, mediatype, uploadmediarequest, webwx_data_ticket,
@@ -406,8 +406,8 @@ namespace dormevik.common
             // this.
             stream.Flush();
             stream.Close();
-            ((HttpWebRequest)_WebReq2nd).KeepAlive = true;
-            ((HttpWebRequest)_WebReq2nd).Timeout = 30000;
+            _WebReq2nd.KeepAlive = true;
+            _WebReq2nd.Timeout = 30000;
 
 
             GC.Collect();
@@ -419,11 +419,6 @@ namespace dormevik.common
                 // caller.
                 _HttpWResp = (HttpWebResponse)_WebReq2nd.GetResponse();
                 Console.WriteLine("上传图片完成");
-                if (_HttpWResp.Headers["Set-Cookie"] != null)
-                {
-                    String pass_ticket = _WebReq2nd.RequestUri.Host.Substring(0, _WebReq2nd.RequestUri.Host.LastIndexOf("."));
-                    String tld = _WebReq2nd.RequestUri.Host.Substring(_WebReq2nd.RequestUri.Host.LastIndexOf("."));
-                }
             }
             catch (Exception ex)
             {
