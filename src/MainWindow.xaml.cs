@@ -364,7 +364,7 @@ namespace dormevik
                                                         Match match = rgx.Match(content);
                                                         Console.WriteLine("分割后的内容：" + match);
                                                         content = match.ToString();
-                                                        wis.WebwxUploadmedia(content, toUserName, fromUserName.ToString(), false);                                                
+                                                        wis.WebwxUploadmedia(content, toUserName, fromUserName, false);                                                
                                                         new Logs(this).WriteLog("发送商品：回复商品信息");
                                                     }
                                                 }
@@ -637,9 +637,7 @@ namespace dormevik
             if (System.IO.File.Exists(currentPath))
             {
                 
-                string dataString = System.IO.File.ReadAllText(currentPath);
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(dataString);
-                currentVersion= System.Text.Encoding.UTF8.GetString(bytes);
+                currentVersion = System.IO.File.ReadAllText(currentPath);
             }
 
             string callString = new Http().GetHttp(Config.siteUrl+"Cliented/Api/getVersion","");
@@ -661,18 +659,13 @@ namespace dormevik
                         Directory.CreateDirectory(updatePath);
                     }
 
-                    string updateExpand = Path.Combine(updatePath);
-                    if (!Directory.Exists(updateExpand))
-                    {
-                        Directory.CreateDirectory(updateExpand);
-                    }
-                    string updateAutoPath= Path.Combine(updateExpand, "AutoUpdater.exe");
+                    string updateAutoPath= Path.Combine(updatePath, "AutoUpdater.exe");
                     System.IO.File.Copy(Path.Combine(exePath,"AutoUpdater.exe"),updateAutoPath,true);
 
                     //打开更新程序,传参(旧的版本号，当前版本号,下载链接，更新文件，软件安装位置，安装包的md5值)
                     string param = QuoteArgument(currentVersion) +" "+ QuoteArgument(jo["data"]["version"].ToString()) + "  https://downloads.example " + QuoteArgument(jo["data"]["uploadFile"].ToString()) + " " +  QuoteArgument(exePath) + " " + QuoteArgument(jo["data"]["fileMd5"].ToString()) + " ";
                     Console.WriteLine(param);
-                    Process p = Process.Start(updateAutoPath , param);
+                    Process.Start(updateAutoPath , param);
 
                     Environment.Exit(Environment.ExitCode);
                     Application.Current.Shutdown();

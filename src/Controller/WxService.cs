@@ -50,8 +50,7 @@ namespace dormevik.Controller
         public WxService(WeixinLogin wxl, MainWindow mw)
         {
             wx = Singleton<Wx>.getInstance("");
-            // mainWin is still null when a new instance is built, so this always takes mw.
-            mainWin = mainWin == null ? mw : mainWin;
+            mainWin = mw;
             wxlogin = wxl;
             user = Singleton<User>.getInstance("");
         }
@@ -362,7 +361,6 @@ namespace dormevik.Controller
             //检测是否有wx信息，如果有则保存之
                 JObject _param = new JObject();
                 _param.Add("name", user.Username);
-                Des des = new Des();
                 string param = Des.DesEncrypt(_param.ToString());
                 string url = Config.siteUrl + "/index.php/Cliented/Api/checkWx?p=" + System.Web.HttpUtility.UrlEncode(param);
                 string result = new Http().GetHttp(url, "");
@@ -618,7 +616,7 @@ namespace dormevik.Controller
                 // and Count is 2; rr is a 10-digit timestamp.
                 SyncKey_List += "{\"Key\":" + item["Key"] + ",\"Val\":" + item["Val"] + "},";
             }
-            Params_1 = string.Format(Params_1.ToString(), wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), wx.SyncKey.Count(), SyncKey_List.TrimEnd(','), Functions.GetTimeStamp(10));
+            Params_1 = string.Format(Params_1, wx.Wxuin, wx.Wxsid, wx.Skeys, Functions.GetRandom(15), wx.SyncKey.Count(), SyncKey_List.TrimEnd(','), Functions.GetTimeStamp(10));
 
             string result = new Http().RequestWebHttp(param.ToString(), "POST", false, "", Params_1);
 

@@ -21,7 +21,7 @@ namespace dormevik.common
             byte[] rgbIV = System.Text.Encoding.Default.GetBytes(encryptKey);
             try
             {
-                key = System.Text.Encoding.UTF8.GetBytes(encryptKey.Substring(0, encryptKey.Length));
+                key = System.Text.Encoding.UTF8.GetBytes(encryptKey);
                 DESCryptoServiceProvider dsp = new DESCryptoServiceProvider();
                 dsp.Mode = CipherMode.ECB;
                 byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(strText);
@@ -51,7 +51,7 @@ namespace dormevik.common
             byte[] inputByteArray = new Byte[strText.Length];
             try
             {
-                key = System.Text.Encoding.UTF8.GetBytes(encryptKey.Substring(0, encryptKey.Length));
+                key = System.Text.Encoding.UTF8.GetBytes(encryptKey);
                 DESCryptoServiceProvider dsp = new DESCryptoServiceProvider();
                 dsp.Mode = CipherMode.ECB;
                 inputByteArray = Convert.FromBase64String(strText);
